@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using VdcCommon;
 using VdcCommon.Geometry;
 using VdcObjects;
+using VMFileLib;
 using DalnoNia;
 
 #pragma warning disable 1591
@@ -251,7 +252,7 @@ internal partial class Module1
 
     internal static void RegisterProcessExitHandler()
     {
-        AppDomain.CurrentDomain.ProcessExit += new EventHandler(axy);
+        AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnApplicationExit);
     }
 
     internal static void NotifyWindowReady()
@@ -281,7 +282,7 @@ internal partial class Module1
     {
         // The property-change handling is posted to the parent control's thread with BeginInvoke
         // and does not run synchronously. It requires both the instance and its parent to exist.
-        GardevikVMModel.m_Instance.m_Parent.BeginInvoke(new DelegateSimple(bog));
+        GardevikVMModel.m_Instance.m_Parent.BeginInvoke(new DelegateSimple(NotifySelectionPropertyChanged));
     }
 
     /// <summary>
@@ -340,68 +341,68 @@ internal partial class Module1
 
     internal static unsafe int WriteTexBoard(VMFileLib_TexBoard* @object, int updatedObjectId)
     {
-        return baj(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMTexBoard_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteBuilding(VMFileLib_Building* @object, int updatedObjectId)
     {
-        return bak(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMBuilding_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteFence(VMFileLib_Fence* @object, int updatedObjectId)
     {
-        return bal(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMFence_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WritePipe(VMFileLib_Pipe* @object, int updatedObjectId)
     {
-        return bam(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMPipe_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteTriangleMesh(VMFileLib_TriangleMesh* @object, int updatedObjectId)
     {
-        return ban(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMTriangleMesh_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteTriangleMeshAlt(VMFileLib_TriangleMesh* @object, int updatedObjectId)
     {
-        return bao(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMTriangleMesh_AsSurface_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteText(VMFileLib_Text* @object, int updatedObjectId)
     {
-        return bap(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMText_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteAttribute(VMFileLib_Attribute* @object, int updatedObjectId)
     {
-        return baq(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMAttribute_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteAttributeType(VMFileLib_AttributeType* @object, int updatedObjectId)
     {
-        return bar(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMAttributeType_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteInfo(VMFileLib_Info* @object, int updatedObjectId)
     {
-        return bas(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMInfo_ToObject_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteGroup(VMFileLib_Group* @object, int updatedObjectId)
     {
-        return bat(@object, updatedObjectId, true);
+        return GardevikLib.InsertVMGroup_Modified(*@object, updatedObjectId, true);
     }
 
     internal static unsafe int WriteInfo(VMFileLib_Info* @object, int updatedObjectId, int APIversion)
     {
-        return bau(@object, updatedObjectId, APIversion, true);
+        return GardevikLib.InsertVMInfo_Modified(*@object, updatedObjectId, APIversion, true);
     }
 
     internal static unsafe int WriteMaterial(VMFileLib_Material* @object, int updatedObjectId, int APIversion)
     {
         // The extra trailing 0 is passed in both material variants.
-        return bbi(@object, updatedObjectId, APIversion, true, 0);
+        return GardevikLib.InsertVMMaterial_Modified(*@object, updatedObjectId, APIversion, true, 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -409,7 +410,7 @@ internal partial class Module1
     {
         // The id is used as input and is then overwritten with the writer's result, even on
         // failure. A result of -1 means failure.
-        int num = baj(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMTexBoard_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -417,7 +418,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteBuilding(VMFileLib_Building* @object, int* updatedObjectId)
     {
-        int num = bak(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMBuilding_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -425,7 +426,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteFence(VMFileLib_Fence* @object, int* updatedObjectId)
     {
-        int num = bal(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMFence_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -433,7 +434,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWritePipe(VMFileLib_Pipe* @object, int* updatedObjectId)
     {
-        int num = bam(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMPipe_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -441,7 +442,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteTriangleMesh(VMFileLib_TriangleMesh* @object, int* updatedObjectId)
     {
-        int num = ban(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMTriangleMesh_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -449,7 +450,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteText(VMFileLib_Text* @object, int* updatedObjectId)
     {
-        int num = bap(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMText_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -457,7 +458,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteInfo(VMFileLib_Info* @object, int* updatedObjectId)
     {
-        int num = bas(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMInfo_ToObject_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -465,7 +466,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteAttribute(VMFileLib_Attribute* @object, int* updatedObjectId)
     {
-        int num = baq(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMAttribute_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -473,7 +474,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteAttributeType(VMFileLib_AttributeType* @object, int* updatedObjectId)
     {
-        int num = bar(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMAttributeType_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -481,7 +482,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteGroup(VMFileLib_Group* @object, int* updatedObjectId)
     {
-        int num = bat(@object, *updatedObjectId, false);
+        int num = GardevikLib.InsertVMGroup_Modified(*@object, *updatedObjectId, false);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -489,7 +490,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteMaterial(VMFileLib_Material* @object, int* updatedObjectId, int APIversion)
     {
-        int num = bbi(@object, *updatedObjectId, APIversion, false, 0);
+        int num = GardevikLib.InsertVMMaterial_Modified(*@object, *updatedObjectId, APIversion, false, 0);
         *updatedObjectId = num;
         return num != -1;
     }
@@ -497,7 +498,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryWriteInfo(VMFileLib_Info* @object, int* updatedObjectId, int APIversion)
     {
-        int num = bau(@object, *updatedObjectId, APIversion, false);
+        int num = GardevikLib.InsertVMInfo_Modified(*@object, *updatedObjectId, APIversion, false);
         *updatedObjectId = num;
         return num != -1;
     }

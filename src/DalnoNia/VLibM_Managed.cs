@@ -214,13 +214,13 @@ namespace DalnoNia
         /// <summary>
         /// Reads the file name from the native record on every call.
         /// </summary>
-        unsafe public string Filename { get { return GardevikLib.GetManagedStringW(&cgb->filename); } }
+        unsafe public string Filename { get { return Module1.GetManagedStringW(&cgb->filename); } }
 
         /// <summary>
-        /// Exposes only a private setter that always throws, so this property cannot be read or
-        /// assigned from outside.
+        /// Lists the model's native groups, read on every call. The private setter always throws,
+        /// so the list cannot be assigned.
         /// </summary>
-        public List<VMGroup> refGroups { private set { throw new NotSupportedException(); } }
+        unsafe public List<VMGroup> refGroups { get { List<VMGroup> groups = new List<VMGroup>(); for (int i = 0; i < cgb->groupCount; i++) groups.Add(new VMGroup(cgb->groups[i])); return groups; } private set { throw new NotSupportedException(); } }
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ namespace DalnoNia
         public DelegateObjectSelection m_ObjectInfoDelegate;
         public DelegateMeasurement m_MeasurementDelegate;
 
-        FuncSelectionEnded m_funcSelectionEnded;
+        public FuncSelectionEnded m_funcSelectionEnded;
         public FuncPropertyChanged m_funcSelectionPropertyChanged;
         public static FuncPickObjectEnded g_funcPickObjectEnded;
 
@@ -455,10 +455,10 @@ namespace DalnoNia
         }
 
         /// <summary>
-        /// Exposes only a private setter that always throws, so this property cannot be read or
-        /// assigned from outside.
+        /// Lists the running viewer's open model. The private setter always throws, so the list
+        /// cannot be assigned.
         /// </summary>
-        unsafe public List<CModelInfo> Imports { private set { throw new NotSupportedException(); } }
+        unsafe public List<CModelInfo> Imports { get { return new List<CModelInfo> { new CModelInfo(GetView()->model) }; } private set { throw new NotSupportedException(); } }
 
         public void CancelIntersectionCalculation()
         {

@@ -92,5 +92,18 @@ namespace DalnoNia
         {
             return MakeAreaIntoSurface(ref polyline, -2, 1, 0.0);
         }
+
+        /// <summary>
+        /// Hands the polyline to the engine, which makes a surface of the area it closes. Returns
+        /// the surface's id, or -1.
+        /// </summary>
+        public static unsafe int MakeAreaIntoSurface(ref List<VMFileLib_Point> polyline, int surfaceId, int mode, double elevation)
+        {
+            VMFileLib_Point[] points = polyline.ToArray();
+            fixed (VMFileLib_Point* p = points)
+            {
+                return GardevikLib.MakeAreaIntoSurface(p, points.Length, surfaceId, mode, elevation);
+            }
+        }
     }
 }

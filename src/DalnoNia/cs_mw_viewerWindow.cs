@@ -3,8 +3,6 @@ using VdcCommon.Geometry;
 using VMFileLib;
 using VdcCommon;
 
-using VMGlobal = DalnoNia.GlobalVariables;
-
 namespace DalnoNia
 {
     /// <summary>
