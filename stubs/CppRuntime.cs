@@ -58,7 +58,7 @@ internal partial class Module1
 
     internal static unsafe void bhu(GardevikLib.gj* vector, uint size)
     {
-        Resize((void**)&vector->items.data, &vector->items.size, size, sizeof(GardevikLib.VMGroup));
+        vector->items.data = (GardevikLib.VMGroup*)Resize(vector->items.data, &vector->items.size, size, sizeof(GardevikLib.VMGroup));
     }
 
     internal static unsafe GardevikLib.VMGroup* bhv(GardevikLib.gj* vector, uint index)
@@ -73,7 +73,7 @@ internal partial class Module1
 
     internal static unsafe void bib(GardevikLib.gk* vector, uint size)
     {
-        Resize((void**)&vector->items.data, &vector->items.size, size, sizeof(GardevikLib.ImportObject));
+        vector->items.data = (GardevikLib.ImportObject*)Resize(vector->items.data, &vector->items.size, size, sizeof(GardevikLib.ImportObject));
     }
 
     internal static unsafe GardevikLib.ImportObject* bic(GardevikLib.gk* vector, uint index)
@@ -84,22 +84,16 @@ internal partial class Module1
     /// <summary>
     /// Resizes a vector's storage; elements that it gains start zeroed.
     /// </summary>
-    private static unsafe void Resize(void** data, uint* size, uint newSize, int elementSize)
+    private static unsafe void* Resize(void* data, uint* size, uint newSize, int elementSize)
     {
-        IntPtr grown = Marshal.AllocHGlobal((int)Math.Max(newSize, 1u) * elementSize);
-        byte* bytes = (byte*)grown;
-        for (long i = 0; i < newSize * elementSize; i++)
+        byte* bytes = (byte*)GardevikLib.Grow(data, (int)Math.Max(newSize, 1u) * elementSize);
+        for (long i = *size * elementSize; i < newSize * elementSize; i++)
         {
-            bytes[i] = i < *size * elementSize ? ((byte*)*data)[i] : (byte)0;
+            bytes[i] = 0;
         }
 
-        if (*data != null)
-        {
-            Marshal.FreeHGlobal((IntPtr)(*data));
-        }
-
-        *data = (void*)grown;
         *size = newSize;
+        return bytes;
     }
 
     internal static void AfxThrowMemoryException()

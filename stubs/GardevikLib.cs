@@ -146,7 +146,7 @@ public static unsafe class GardevikLib
     public static ulong remoteRequestW;
     public static long remoteRequestL;
 
-    private static void* Grow(void* data, int bytes)
+    internal static void* Grow(void* data, int bytes)
     {
         return data == null ? (void*)Marshal.AllocHGlobal(bytes) : (void*)Marshal.ReAllocHGlobal((IntPtr)data, (IntPtr)bytes);
     }
@@ -158,9 +158,18 @@ public static unsafe class GardevikLib
         return p;
     }
 
+    /// <summary>
+    /// Loads the engine once: as the native module's start-up does, it registers Module1's exit
+    /// handlers, which destroy the engine's statics.
+    /// </summary>
     public static void EnsureLoaded()
     {
-        loaded = true;
+        if (!loaded)
+        {
+            loaded = true;
+            Module1.RegisterApplicationExitHandler();
+            Module1.RegisterProcessExitHandler();
+        }
     }
 
     /// <summary>
