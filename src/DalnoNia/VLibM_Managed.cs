@@ -412,6 +412,7 @@ namespace DalnoNia
         /// </summary>
         public unsafe GardevikVMModel()
         {
+            m_modelNumber = ++g_modelsConstructed;
             GardevikLib.exportCompletedCallback = DefaultDelegates.DefaultOnExportCompletedCallback;
             GardevikLib.pickObjectCallback = DefaultDelegates.DefaultPickObjectCallback;
             GardevikLib.versionCheckCallback = DefaultDelegates.DefaultVersionCheckCallback;
@@ -435,12 +436,16 @@ namespace DalnoNia
             GardevikLib.applicationConfigChangedCallback = null;
         }
 
+        private static int g_modelsConstructed;
+        private readonly int m_modelNumber;
+
         /// <summary>
         /// Also clears the shared hooks when the finalizer runs, so a collected model leaves no
-        /// callbacks behind.
+        /// callbacks behind, unless a newer model has installed them since.
         /// </summary>
         ~GardevikVMModel()
         {
+            if (m_modelNumber == g_modelsConstructed)
             unsafe
             {
                 /* reset the on-events delegates, so we can check if their set or not outside of within the librarys context */
