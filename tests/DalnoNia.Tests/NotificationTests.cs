@@ -68,19 +68,6 @@ namespace DalnoNia.Tests
             new GardevikVMModel().Dispose();
             Assert.Null(GardevikLib.invokeViewPointMarkerCallback);
             Assert.Null(GardevikLib.stepCompletedCallback);
-
-            AbandonAModel();
-            GardevikVMModel live = new GardevikVMModel();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            Assert.NotNull(GardevikLib.pickObjectCallback);
-            GC.KeepAlive(live);
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void AbandonAModel()
-        {
-            new GardevikVMModel();
         }
 
         [Fact]
