@@ -10,30 +10,30 @@ internal partial class Module1
     /// </summary>
     internal struct buffered_streambuf
     {
-        public std.bd bd;
+        public std.streambuf baseStreambuf;
     }
 
     /// <summary>
     /// Writes what was put since the last flush to standard output and resets the put position.
     /// </summary>
-    internal static unsafe void auv(buffered_streambuf* streambuf, bool final)
+    internal static unsafe void BufferedStreambufFlush(buffered_streambuf* streambuf, bool final)
     {
-        std.bd* bd = &streambuf->bd;
-        int count = (int)(bd->pptr - bd->pbase);
+        std.streambuf* buf = &streambuf->baseStreambuf;
+        int count = (int)(buf->pptr - buf->pbase);
         if (count > 0)
         {
-            Console.Out.Write(new string(bd->pbase, 0, count, Encoding.UTF8));
+            Console.Out.Write(new string(buf->pbase, 0, count, Encoding.UTF8));
             Console.Out.Flush();
         }
 
-        bd->pptr = bd->pbase;
+        buf->pptr = buf->pbase;
     }
 
     /// <summary>
     /// b2to1 copies the native group into the managed one, creating it where it is null;
     /// otherwise the managed group is copied into the native one.
     /// </summary>
-    internal static unsafe void auf(ref VdcVmGroup group, GardevikLib.VMGroup* native, bool b2to1, int level)
+    internal static unsafe void ConvertVmGroup(ref VdcVmGroup group, GardevikLib.VMGroup* native, bool b2to1, int level)
     {
         if (b2to1)
         {
@@ -52,7 +52,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void auf(ref VdcImportBaseObject importObject, GardevikLib.ImportObject* native, bool b2to1, int level)
+    internal static unsafe void ConvertImportObject(ref VdcImportBaseObject importObject, GardevikLib.ImportObject* native, bool b2to1, int level)
     {
         if (b2to1)
         {

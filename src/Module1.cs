@@ -26,9 +26,9 @@ internal partial class Module1
         AfxThrowOleException(hr);
     }
 
-    internal static unsafe string GetManagedStringW(GardevikLib.di* str)
+    internal static unsafe string GetManagedStringW(GardevikLib.WString* str)
     {
-        return new string(bek(str));
+        return new string(CStr(str));
     }
 
     internal static unsafe string GetManagedStringW(char* str)
@@ -36,9 +36,9 @@ internal partial class Module1
         return new string(str);
     }
 
-    internal static unsafe string GetManagedNamespaceString(GardevikLib.di* ns)
+    internal static unsafe string GetManagedNamespaceString(GardevikLib.WString* ns)
     {
-        return new string(bek(ns));
+        return new string(CStr(ns));
     }
 
     internal static object InvokeStaticMethod(string function, params object[] args)
@@ -93,19 +93,19 @@ internal partial class Module1
         // either way.
         if (c != -1)
         {
-            *bfh((std.bd*)streambuf) = (sbyte)c;
+            *Pptr((std.streambuf*)streambuf) = (sbyte)c;
             // The character is written into the current put position and the position then
             // advances by one, before the flush below.
-            bfi((std.bd*)streambuf, 1);
+            Pbump((std.streambuf*)streambuf, 1);
         }
 
-        auv(streambuf, false);
+        BufferedStreambufFlush(streambuf, false);
         return c;
     }
 
     internal static unsafe int BufferedStreambufSync(buffered_streambuf* streambuf)
     {
-        auv(streambuf, false);
+        BufferedStreambufFlush(streambuf, false);
         return 0;
     }
 
@@ -125,11 +125,11 @@ internal partial class Module1
         // the caller's result pointer is always filled in.
         if ((object)point == null)
         {
-            bfs(result);
+            InitPoint3d(result);
             return result;
         }
 
-        bfs(result, point.x, point.y, point.z);
+        InitPoint3d(result, point.x, point.y, point.z);
         return result;
     }
 
@@ -145,12 +145,12 @@ internal partial class Module1
         return VdcProject.Instance.ImportFile(new string(path), new string(importParams));
     }
 
-    internal static unsafe void ConvertVmGroupList(ref List<VdcVmGroup> list, GardevikLib.gj* nlist, [MarshalAs(UnmanagedType.U1)] bool b2to1, int level)
+    internal static unsafe void ConvertVmGroupList(ref List<VdcVmGroup> list, GardevikLib.VMGroupVector* nlist, [MarshalAs(UnmanagedType.U1)] bool b2to1, int level)
     {
         uint count;
         if (b2to1)
         {
-            count = bik((GardevikLib.gm*)nlist);
+            count = VectorSize((GardevikLib.VMGroupArray*)nlist);
             list = new List<VdcVmGroup>((int)count);
         }
         else
@@ -163,7 +163,7 @@ internal partial class Module1
             }
 
             count = (uint)list.Count;
-            bhu(nlist, count);
+            VectorResize(nlist, count);
         }
 
         for (uint index = 0u; index < count; index++)
@@ -173,7 +173,7 @@ internal partial class Module1
                 VdcVmGroup group = null;
                 // Each element starts as null so that the conversion creates a new managed object,
                 // which is appended in native order.
-                auf(ref group, bhv(nlist, index), true, level - 1);
+                ConvertVmGroup(ref group, VectorAt(nlist, index), true, level - 1);
                 list.Add(group);
             }
             else
@@ -182,17 +182,17 @@ internal partial class Module1
                 // direction; any replacement assigned by the conversion is not written back into
                 // the list.
                 VdcVmGroup group = list[(int)index];
-                auf(ref group, bhv(nlist, index), false, level - 1);
+                ConvertVmGroup(ref group, VectorAt(nlist, index), false, level - 1);
             }
         }
     }
 
-    internal static unsafe void ConvertImportObjectList(ref List<VdcImportBaseObject> list, GardevikLib.gk* nlist, [MarshalAs(UnmanagedType.U1)] bool b2to1, int level)
+    internal static unsafe void ConvertImportObjectList(ref List<VdcImportBaseObject> list, GardevikLib.ImportObjectVector* nlist, [MarshalAs(UnmanagedType.U1)] bool b2to1, int level)
     {
         uint count;
         if (b2to1)
         {
-            count = bim((GardevikLib.gn*)nlist);
+            count = VectorSize((GardevikLib.ImportObjectArray*)nlist);
             list = new List<VdcImportBaseObject>((int)count);
         }
         else
@@ -203,7 +203,7 @@ internal partial class Module1
             }
 
             count = (uint)list.Count;
-            bib(nlist, count);
+            VectorResize(nlist, count);
         }
 
         for (uint index = 0u; index < count; index++)
@@ -211,13 +211,13 @@ internal partial class Module1
             if (b2to1)
             {
                 VdcImportBaseObject importObject = null;
-                auf(ref importObject, bic(nlist, index), true, level - 1);
+                ConvertImportObject(ref importObject, VectorAt(nlist, index), true, level - 1);
                 list.Add(importObject);
             }
             else
             {
                 VdcImportBaseObject importObject = list[(int)index];
-                auf(ref importObject, bic(nlist, index), false, level - 1);
+                ConvertImportObject(ref importObject, VectorAt(nlist, index), false, level - 1);
             }
         }
     }

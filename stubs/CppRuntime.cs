@@ -16,7 +16,7 @@ internal partial class Module1
         /// <summary>
         /// The put area of a stream buffer: its start, the put position and its end.
         /// </summary>
-        internal unsafe struct bd
+        internal unsafe struct streambuf
         {
             public sbyte* pbase;
             public sbyte* pptr;
@@ -24,59 +24,59 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe char* bek(GardevikLib.di* str)
+    internal static unsafe char* CStr(GardevikLib.WString* str)
     {
         return str->chars;
     }
 
-    internal static unsafe sbyte* bfh(std.bd* streambuf)
+    internal static unsafe sbyte* Pptr(std.streambuf* streambuf)
     {
         return streambuf->pptr;
     }
 
-    internal static unsafe void bfi(std.bd* streambuf, int count)
+    internal static unsafe void Pbump(std.streambuf* streambuf, int count)
     {
         streambuf->pptr += count;
     }
 
-    internal static unsafe void bfs(GardevikLib.Point3d* point)
+    internal static unsafe void InitPoint3d(GardevikLib.Point3d* point)
     {
-        bfs(point, 0.0, 0.0, 0.0);
+        InitPoint3d(point, 0.0, 0.0, 0.0);
     }
 
-    internal static unsafe void bfs(GardevikLib.Point3d* point, double x, double y, double z)
+    internal static unsafe void InitPoint3d(GardevikLib.Point3d* point, double x, double y, double z)
     {
         point->x = x;
         point->y = y;
         point->z = z;
     }
 
-    internal static unsafe uint bik(GardevikLib.gm* vector)
+    internal static unsafe uint VectorSize(GardevikLib.VMGroupArray* vector)
     {
         return vector->size;
     }
 
-    internal static unsafe void bhu(GardevikLib.gj* vector, uint size)
+    internal static unsafe void VectorResize(GardevikLib.VMGroupVector* vector, uint size)
     {
         vector->items.data = (GardevikLib.VMGroup*)Resize(vector->items.data, &vector->items.size, size, sizeof(GardevikLib.VMGroup));
     }
 
-    internal static unsafe GardevikLib.VMGroup* bhv(GardevikLib.gj* vector, uint index)
+    internal static unsafe GardevikLib.VMGroup* VectorAt(GardevikLib.VMGroupVector* vector, uint index)
     {
         return &vector->items.data[index];
     }
 
-    internal static unsafe uint bim(GardevikLib.gn* vector)
+    internal static unsafe uint VectorSize(GardevikLib.ImportObjectArray* vector)
     {
         return vector->size;
     }
 
-    internal static unsafe void bib(GardevikLib.gk* vector, uint size)
+    internal static unsafe void VectorResize(GardevikLib.ImportObjectVector* vector, uint size)
     {
         vector->items.data = (GardevikLib.ImportObject*)Resize(vector->items.data, &vector->items.size, size, sizeof(GardevikLib.ImportObject));
     }
 
-    internal static unsafe GardevikLib.ImportObject* bic(GardevikLib.gk* vector, uint index)
+    internal static unsafe GardevikLib.ImportObject* VectorAt(GardevikLib.ImportObjectVector* vector, uint index)
     {
         return &vector->items.data[index];
     }

@@ -9,7 +9,7 @@ using VMFileLib;
 
 public static unsafe class GardevikLib
 {
-    public struct di
+    public struct WString
     {
         public char* chars;
     }
@@ -41,7 +41,7 @@ public static unsafe class GardevikLib
 
     public struct CModelInfo
     {
-        public di filename;
+        public WString filename;
         public VMGroup** groups;
         public int groupCount;
     }
@@ -92,16 +92,17 @@ public static unsafe class GardevikLib
         public int id;
     }
 
-    // A vector of VMGroup (gm) and one of import objects (gn); gj and gk begin with them.
-    public struct gm
+    // The storage (data and size) of a vector of VMGroup and of one of import objects; each vector
+    // begins with its storage.
+    public struct VMGroupArray
     {
         public VMGroup* data;
         public uint size;
     }
 
-    public struct gj
+    public struct VMGroupVector
     {
-        public gm items;
+        public VMGroupArray items;
     }
 
     public struct ImportObject
@@ -109,15 +110,15 @@ public static unsafe class GardevikLib
         public int id;
     }
 
-    public struct gn
+    public struct ImportObjectArray
     {
         public ImportObject* data;
         public uint size;
     }
 
-    public struct gk
+    public struct ImportObjectVector
     {
-        public gn items;
+        public ImportObjectArray items;
     }
 
     public delegate void Callback();

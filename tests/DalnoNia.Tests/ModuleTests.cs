@@ -54,7 +54,7 @@ namespace DalnoNia.Tests
         [Fact]
         public void GroupAndImportObjectListsConvertBothWays()
         {
-            GardevikLib.gj groups = new GardevikLib.gj();
+            GardevikLib.VMGroupVector groups = new GardevikLib.VMGroupVector();
             List<VdcVmGroup> list = new List<VdcVmGroup> { new VdcVmGroup { id = 4, visible = true }, new VdcVmGroup { id = 9 } };
             Module1.ConvertVmGroupList(ref list, &groups, false, 2);
             List<VdcVmGroup> none = null;
@@ -67,7 +67,7 @@ namespace DalnoNia.Tests
             Assert.Equal(9, back[1].id);
             Assert.False(back[1].visible);
 
-            GardevikLib.gk imports = new GardevikLib.gk();
+            GardevikLib.ImportObjectVector imports = new GardevikLib.ImportObjectVector();
             List<VdcImportBaseObject> objects = new List<VdcImportBaseObject> { new VdcImportBaseObject { id = 12 } };
             Module1.ConvertImportObjectList(ref objects, &imports, false, 1);
             List<VdcImportBaseObject> objectsBack = null;
@@ -131,18 +131,18 @@ namespace DalnoNia.Tests
             {
                 sbyte* buffer = stackalloc sbyte[8];
                 Module1.buffered_streambuf streambuf = new Module1.buffered_streambuf();
-                streambuf.bd.pbase = buffer;
-                streambuf.bd.epptr = buffer + 7;
+                streambuf.baseStreambuf.pbase = buffer;
+                streambuf.baseStreambuf.epptr = buffer + 7;
                 buffer[0] = (sbyte)'h';
                 buffer[1] = (sbyte)'i';
-                streambuf.bd.pptr = buffer + 2;
+                streambuf.baseStreambuf.pptr = buffer + 2;
 
                 Assert.Equal('!', Module1.BufferedStreambufOverflow(&streambuf, '!'));
                 Assert.Equal(-1, Module1.BufferedStreambufOverflow(&streambuf, -1));
                 buffer[0] = (sbyte)'o';
-                streambuf.bd.pptr = buffer + 1;
+                streambuf.baseStreambuf.pptr = buffer + 1;
                 Assert.Equal(0, Module1.BufferedStreambufSync(&streambuf));
-                Assert.True(streambuf.bd.pptr == buffer);
+                Assert.True(streambuf.baseStreambuf.pptr == buffer);
             }
             finally
             {
