@@ -109,7 +109,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static void OnApplicationExit(object A_0, EventArgs A_1)
+    internal static void OnApplicationExit(object sender, EventArgs e)
     {
         CrtDestroyStatics();
     }

@@ -102,10 +102,10 @@ namespace DalnoNia
         public string data;
         public string type;
 
-        public SearchObjectResult(string a, string b)
+        public SearchObjectResult(string data, string type)
         {
-            data = a;
-            type = b;
+            this.data = data;
+            this.type = type;
         }
     }
 
@@ -176,51 +176,51 @@ namespace DalnoNia
         {
             get
             {
-                return cga;
+                return _native;
             }
             set
             {
-                cga = value;
+                _native = value;
             }
         }
 
         unsafe public VMGroup(GardevikLib.VMGroup* native)
         {
-            cga = native;
+            _native = native;
         }
 
-        unsafe private GardevikLib.VMGroup* cga;
+        unsafe private GardevikLib.VMGroup* _native;
 
         /// <summary>
         /// The id is stored natively as 16 bits, so values outside 0 to 65535 are truncated on set.
         /// </summary>
-        unsafe public int Id { get { return GardevikLib.VMObject_getId((GardevikLib.VMObject*)cga); } set { GardevikLib.VMObject_setId((GardevikLib.VMObject*)cga, (UInt16)value); } }
+        unsafe public int Id { get { return GardevikLib.VMObject_getId((GardevikLib.VMObject*)_native); } set { GardevikLib.VMObject_setId((GardevikLib.VMObject*)_native, (UInt16)value); } }
 
-        unsafe public bool Visible { [return: MarshalAs(UnmanagedType.U1)] get { return GardevikLib.VMGroup_IsVisible(cga); } [param: MarshalAs(UnmanagedType.U1)] set { GardevikLib.VMGroup_SetVisible(cga, value, 0); } }
+        unsafe public bool Visible { [return: MarshalAs(UnmanagedType.U1)] get { return GardevikLib.VMGroup_IsVisible(_native); } [param: MarshalAs(UnmanagedType.U1)] set { GardevikLib.VMGroup_SetVisible(_native, value, 0); } }
 
-        unsafe public bool Highlighted { [return: MarshalAs(UnmanagedType.U1)] get { return GardevikLib.VMGroup_IsHighlighted(cga); } [param: MarshalAs(UnmanagedType.U1)] set { GardevikLib.VMGroup_SetHighlighted(cga, value,0); } }
+        unsafe public bool Highlighted { [return: MarshalAs(UnmanagedType.U1)] get { return GardevikLib.VMGroup_IsHighlighted(_native); } [param: MarshalAs(UnmanagedType.U1)] set { GardevikLib.VMGroup_SetHighlighted(_native, value,0); } }
     }
     public class CModelInfo
     {
-        unsafe private GardevikLib.CModelInfo* cgb;
+        unsafe private GardevikLib.CModelInfo* _native;
 
-        unsafe public GardevikLib.CModelInfo* p { get { return cgb; } set { cgb = value; } }
+        unsafe public GardevikLib.CModelInfo* p { get { return _native; } set { _native = value; } }
 
         unsafe public CModelInfo(GardevikLib.CModelInfo* native)
         {
-            cgb = native;
+            _native = native;
         }
 
         /// <summary>
         /// Reads the file name from the native record on every call.
         /// </summary>
-        unsafe public string Filename { get { return Module1.GetManagedStringW(&cgb->filename); } }
+        unsafe public string Filename { get { return Module1.GetManagedStringW(&_native->filename); } }
 
         /// <summary>
         /// Lists the model's native groups, read on every call. The private setter always throws,
         /// so the list cannot be assigned.
         /// </summary>
-        unsafe public List<VMGroup> refGroups { get { List<VMGroup> groups = new List<VMGroup>(); for (int i = 0; i < cgb->groupCount; i++) groups.Add(new VMGroup(cgb->groups[i])); return groups; } private set { throw new NotSupportedException(); } }
+        unsafe public List<VMGroup> refGroups { get { List<VMGroup> groups = new List<VMGroup>(); for (int i = 0; i < _native->groupCount; i++) groups.Add(new VMGroup(_native->groups[i])); return groups; } private set { throw new NotSupportedException(); } }
     }
 
     /// <summary>

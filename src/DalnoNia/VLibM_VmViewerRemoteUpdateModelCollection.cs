@@ -14,9 +14,9 @@ namespace DalnoNia
             return GardevikLib.InsertVMTexBoard_Modified(texboard, updatedObjectId, false);
         }
 
-        public static int InsertVMBuilding(VMFileLib_Building texboard, int updatedObjectId)
+        public static int InsertVMBuilding(VMFileLib_Building building, int updatedObjectId)
         {
-            return GardevikLib.InsertVMBuilding_Modified(texboard, updatedObjectId, false);
+            return GardevikLib.InsertVMBuilding_Modified(building, updatedObjectId, false);
         }
 
         public static int InsertVMFence(VMFileLib_Fence @object, int updatedObjectId)
