@@ -116,7 +116,7 @@ internal partial class Module1
 
     internal static void RegisterApplicationExitHandler()
     {
-        Application.ApplicationExit += new EventHandler(OnApplicationExit);
+        Application.ApplicationExit += OnApplicationExit;
     }
 
     internal static unsafe GardevikLib.Point3d* ToNativePoint3d(GardevikLib.Point3d* result, VdcPoint3D point)
@@ -252,7 +252,7 @@ internal partial class Module1
 
     internal static void RegisterProcessExitHandler()
     {
-        AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnApplicationExit);
+        AppDomain.CurrentDomain.ProcessExit += OnApplicationExit;
     }
 
     internal static void NotifyWindowReady()

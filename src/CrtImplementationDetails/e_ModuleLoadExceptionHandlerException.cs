@@ -74,8 +74,8 @@ namespace CrtImplementationDetails
             {
                 this.GetType(),
                 (this.Message == null) ? string.Empty : this.Message,
-                (text == null) ? string.Empty : text,
-                (text2 == null) ? string.Empty : text2
+                text,
+                text2
             });
         }
 

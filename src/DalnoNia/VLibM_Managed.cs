@@ -238,19 +238,17 @@ namespace DalnoNia
             // Pinning keeps the boxed int at a fixed address that native code can write to. It
             // starts at 0, meaning not canceled.
             handle = GCHandle.Alloc(0, GCHandleType.Pinned);
-            IntPtr pointer = handle.AddrOfPinnedObject();
-
-            canceledPtr = pointer;
+            canceledPtr = handle.AddrOfPinnedObject();
         }
 
         unsafe public bool Canceled
         {
             [return: MarshalAs(UnmanagedType.U1)]
-            get { return *((int*)canceledPtr.ToPointer()) == 0 ? false : true; }
+            get { return *(int*)canceledPtr.ToPointer() != 0; }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                *(int*)canceledPtr.ToPointer() = value == true ? 1 : 0;
+                *(int*)canceledPtr.ToPointer() = value ? 1 : 0;
             }
         }
 
@@ -292,9 +290,7 @@ namespace DalnoNia
         {
 
             handle = GCHandle.Alloc(0, GCHandleType.Pinned);
-            IntPtr pointer = handle.AddrOfPinnedObject();
-
-            progressPtr = pointer;
+            progressPtr = handle.AddrOfPinnedObject();
         }
 
         unsafe public int Progress { get { return *(int*)progressPtr.ToPointer(); } set { *(int*)progressPtr.ToPointer() = value; } }
@@ -472,9 +468,7 @@ namespace DalnoNia
 
         public float GetClashDetectionProgress()
         {
-            float progress = GardevikLib.InterferenceResolver_GetProgress();
-
-            return progress;
+            return GardevikLib.InterferenceResolver_GetProgress();
         }
 
         public void DrawClashLines()
@@ -710,9 +704,7 @@ namespace DalnoNia
         /// </summary>
         public unsafe System.IntPtr FindViewerWindow()
         {
-            System.IntPtr pwndglut = new System.IntPtr(GardevikLib.View_FindViewerWindow(VMViewerLinker.app));
-
-            return pwndglut;
+            return new System.IntPtr(GardevikLib.View_FindViewerWindow(VMViewerLinker.app));
         }
 
         public unsafe void UpdateWindow([MarshalAs(UnmanagedType.U1)] bool visible)
@@ -724,14 +716,13 @@ namespace DalnoNia
             }
 
             // Nothing is resized or redrawn while no window handle is attached.
-            IntPtr hwnd = this.m_hWnd;
-            if (hwnd != IntPtr.Zero)
+            if (m_hWnd != IntPtr.Zero)
             {
                 // 128 and 64 are the Win32 hide-window and show-window flags. 4 keeps the Z order
                 // and 32 sends a frame-changed notice. The window is resized to the panel.
                 int actionshowhide = visible == false ? /* hide */ 128 : /* show */ 64;
 
-                NativeMethods.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, m_ViewerPanel.Width, m_ViewerPanel.Height, (uint)(actionshowhide) | 4 | 32);
+                NativeMethods.SetWindowPos(m_hWnd, IntPtr.Zero, 0, 0, m_ViewerPanel.Width, m_ViewerPanel.Height, (uint)(actionshowhide) | 4 | 32);
 
                 // The app pointer is checked again before the redraw.
                 if (VMViewerLinker.app == null)
